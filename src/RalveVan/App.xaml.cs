@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace RalveVan
+{
+    public partial class App : Application
+    {
+    }
+}
