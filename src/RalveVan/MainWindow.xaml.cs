@@ -69,6 +69,7 @@ namespace RalveVan
             string userProfile = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
             baseDirectory = Path.Combine(userProfile, "Caldalio");
             Directory.CreateDirectory(baseDirectory);
+            Logger.Init(baseDirectory);
 
             gameDirectory = baseDirectory;
             localXmlPath = Path.Combine(gameDirectory, UPDATE_LIST_FILENAME);

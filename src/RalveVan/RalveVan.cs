@@ -20,6 +20,23 @@ namespace RalveVan
         public System.Collections.Generic.List<ApiNewsItem> NewsLatest { get; set; }
     }
 
+    public class LauncherApiResponse
+    {
+        [JsonPropertyName("success")]
+        public bool Success { get; set; }
+
+        [JsonPropertyName("data")]
+        public LauncherData Data { get; set; }
+    }
+
+    public class NewsItem
+    {
+        public string Category { get; set; }
+        public string Title { get; set; }
+        public string Date { get; set; }
+        public string Url { get; set; }
+    }
+
     public class ApiNewsItem
     {
         [JsonPropertyName("news_title")]

@@ -11,7 +11,7 @@ namespace Shell32
     /// dispatched through them and a wrong value fails only at run time.
     /// </summary>
     [ComImport, Guid("BBCBDE60-C3FF-11CE-8350-444553540000"),
-    DefaultMember("Title")]
+    DefaultMember("Title"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface Folder
     {
         [DispId(0)]
@@ -21,7 +21,7 @@ namespace Shell32
         FolderItem ParseName([In, MarshalAs(UnmanagedType.BStr)] string bName);
     }
 
-    [ComImport, DefaultMember("Name"), Guid("FAC32C80-CBE4-11CE-8350-444553540000")]
+    [ComImport, DefaultMember("Name"), Guid("FAC32C80-CBE4-11CE-8350-444553540000"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface FolderItem
     {
         [DispId(0)]
@@ -36,10 +36,10 @@ namespace Shell32
     }
 
     /// <summary>
-    /// Members are declared in their DispId order, matching the vtable layout. Reordering them
-    /// changes which native slot each call reaches.
+    /// Only the members that are used are declared. Calls go through IDispatch by their DispIds,
+    /// so the declaration order does not have to follow the native vtable.
     /// </summary>
-    [ComImport, Guid("317EE249-F12E-11D2-B1E4-00C04F8EEB3E")]
+    [ComImport, Guid("317EE249-F12E-11D2-B1E4-00C04F8EEB3E"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface IShellLinkDual2 : IShellLinkDual
     {
         [DispId(0x60020000)]
@@ -55,5 +55,29 @@ namespace Shell32
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall), DispId(0x6002000F)]
         void Save([In, Optional, MarshalAs(UnmanagedType.Struct)] object vWhere);
+    }
+
+    [ComImport, Guid("88A05C00-F000-11CE-8350-444553540000"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface IShellLinkDual
+    {
+    }
+
+    [ComImport, Guid("317EE249-F12E-11D2-B1E4-00C04F8EEB3E"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface ShellLinkObject : IShellLinkDual2
+    {
+    }
+
+    [ComImport, Guid("D8F015C0-C278-11CE-A49E-444553540000"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch),
+    CoClass(typeof(ShellClass))]
+    public interface Shell
+    {
+        [MethodImpl(MethodImplOptions.InternalCall), DispId(0x60020002)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        Folder NameSpace([In, MarshalAs(UnmanagedType.Struct)] object vDir);
+    }
+
+    [ComImport, Guid("13709620-C279-11CE-A49E-444553540000"), ClassInterface(ClassInterfaceType.None)]
+    public class ShellClass
+    {
     }
 }
