@@ -131,11 +131,12 @@ namespace RalveVan
             try
             {
                 string urlWithCacheBust = UPDATE_LIST_URL + DateTime.Now.Ticks;
-                serverGameInfo = await DownloadGameInfo(urlWithCacheBust);
+                GameInfo downloadedGameInfo = await DownloadGameInfo(urlWithCacheBust);
 
-                if (serverGameInfo == null || string.IsNullOrWhiteSpace(serverGameInfo.CodeName))
+                if (downloadedGameInfo == null || string.IsNullOrWhiteSpace(downloadedGameInfo.CodeName))
                     return false;
 
+                serverGameInfo = downloadedGameInfo;
                 gameCodename = serverGameInfo.CodeName;
                 serverGameExeName = serverGameInfo.Exe;
                 gameDirectory = Path.Combine(baseDirectory, gameCodename);
