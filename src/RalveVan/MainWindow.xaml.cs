@@ -34,7 +34,7 @@ namespace RalveVan
         private const string YOUTUBE_URL = "https://www.youtube.com/@gameportal";
         private const string SUPPORT_URL = "https://support.publisher.example/";
 
-        private string UPDATE_LIST_URL = "https://cdn.publisher.example/window/UpdateList.xml?v=";
+        private const string UPDATE_LIST_URL = UPDATE_BASE_URL + UPDATE_LIST_FILENAME + "?v=";
 
         private string gameCodename = "game";
         private string serverGameExeName = "game.exe";
