@@ -324,8 +324,7 @@ namespace RalveVan
                     {
                         response.EnsureSuccessStatusCode();
                         
-                        long? contentLength = response.Content.Headers.ContentLength;
-                        long fileTotalBytes = contentLength ?? fileInfo.FileSize;
+                        long fileTotalBytes = response.Content.Headers.ContentLength ?? fileInfo.FileSize;
                         byte[] buffer = new byte[8192];
                         long fileBytesRead = 0;
 
@@ -354,8 +353,7 @@ namespace RalveVan
                                     long speed = (long)(currentTotalDownloaded / elapsedSeconds);
                                     long bytesRemaining = totalBytesToDownload - currentTotalDownloaded;
                                     long secondsRemaining = speed > 0 ? (bytesRemaining / speed) : 0;
-                                    string timeStr = secondsRemaining >= 60 ? string.Format("Còn lại {0}p {1}s", secondsRemaining / 60, secondsRemaining % 60) : string.Format("Còn lại {0}s", secondsRemaining);
-                                    UpdateStatusText.Text = timeStr;
+                                    UpdateStatusText.Text = secondsRemaining >= 60 ? string.Format("Còn lại {0}p {1}s", secondsRemaining / 60, secondsRemaining % 60) : string.Format("Còn lại {0}s", secondsRemaining);
                                 }
                                 else
                                     UpdateStatusText.Text = string.Format("Đang tải ({0}/{1})...", i + 1, fileCount);
@@ -505,7 +503,7 @@ namespace RalveVan
 
         private void NewsItem_Click(object sender, MouseButtonEventArgs e)
         {
-            var element = sender as System.Windows.FrameworkElement;
+            var element = sender as FrameworkElement;
             if (element != null)
             {
                 var url = element.Tag as string;

@@ -86,12 +86,11 @@ namespace RalveVan
                 // Files come before Zips in the concatenation, so when both lists share an ID the
                 // Zip entry is the one kept, as is the later of any repeats within one list. For
                 // example, File IDs 2 and 1 with Zip ID 2 give ID 1, then the Zip with ID 2.
-                var all = Files.Concat(Zips)
+                return Files.Concat(Zips)
                     .GroupBy(f => f.IdNumber)
                     .Select(g => g.Last())
                     .OrderBy(f => f.IdNumber)
                     .ToList();
-                return all;
             }
         }
     }
