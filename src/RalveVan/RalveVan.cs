@@ -1,11 +1,6 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Security.Principal;
-using System.Windows;
 using System.Xml.Serialization;
-using System.Text.Json;
 using System.Text.Json.Serialization;
 
 namespace RalveVan
